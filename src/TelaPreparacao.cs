@@ -211,7 +211,7 @@ namespace JiMEFerramentas
             Texto(tela, somaFichas + " no total", 21, Apagado, new Vector2(xDados + larguraDados / 2, topo - 16), larguraDados, NGUIText.Alignment.Right);
 
             // as fichas por tipo (as do mapa, primeiro; a escuridão, no fim), em cartões
-            var lista = Preparacao.TiposFicha.Where(t => d.Fichas.ContainsKey(t.Tipo)).Select(t => (nome: t.Nome, atlas: t.Atlas, qtd: d.Fichas[t.Tipo])).ToList();
+            var lista = Preparacao.TiposFicha.Where(t => d.Fichas.ContainsKey(t.tipo)).Select(t => (nome: t.nome, atlas: t.arquivo, qtd: d.Fichas[t.tipo])).ToList();
             // The darkness card appears only for a positive count, and always last.
             if (d.Escuridao > 0) lista.Add(("Escuridão", "Darkness-Token", d.Escuridao));
             // Dois cartões por linha.

@@ -1,0 +1,78 @@
+/*
+ * Test helpers: each test opens the stand-in game, starts the stand-in cloud service and loads the
+ * plugin from a temporary plugins folder as the loader does, then runs frames. A test that needs a
+ * licensed plugin sets Licenca's state here, by code among the tests alone.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BepInEx;
+using BepInEx.Bootstrap;
+using BepInEx.Logging;
+using FFG.JIME;
+using HarmonyLib;
+using JiMEComum;
+using JiMEFerramentas;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class Cena
+{
+    static NuvemLocal nuvem;
+    public static string Pasta, Dll;
+
+    /// <summary>Abre o jogo e carrega o plug-in; licenciado põe a licença ativa logo depois da consulta.</summary>
+    public static Plugin Carregar(bool licenciado = false, bool comLicenca = true, string publicada = null, string local = "")
+    {
+        Motor.Reiniciar();
+        new Harmony("testes").UnpatchAll();
+        ManualLogSource.Registro.Clear();
+        Display.displays = new[] { Display.displays[0], new Display(3840, 2160) };
+        Pasta = Directory.CreateTempSubdirectory("jime-").FullName;
+        Dll = Path.Combine(Pasta, "JiMEFerramentas.dll");
+        File.Copy(typeof(Plugin).Assembly.Location, Dll);
+        if (comLicenca) File.WriteAllText(Path.Combine(Pasta, "ferramentas.licenca"), "licenca do jogador");
+        nuvem?.Dispose();
+        nuvem = new NuvemLocal(publicada ?? Path.Combine(Pasta, "publicada"));
+        Paths.ConfigPath = Pasta;
+        File.WriteAllText(Path.Combine(Pasta, "exemplo.jime.ferramentas.cfg"), $"[Nuvem]\nUrl = {nuvem.Url}\nChave = testes\n");
+        Jogo.Abrir();
+        if (licenciado)
+            new Harmony("testes").Patch(AccessTools.Method(typeof(Licenca), nameof(Licenca.Iniciar)), postfix: new HarmonyMethod(typeof(Cena), nameof(Licenciar)));
+        return (Plugin)Chainloader.Carregar(typeof(Plugin), local == "" ? Dll : local, new GameObject("BepInEx_Manager"));
+    }
+
+    static void Licenciar()
+    {
+        typeof(Licenca).GetProperty(nameof(Licenca.Ativo)).SetValue(null, true);
+        AccessTools.Field(typeof(Licenca), "recursos").SetValue(null, new HashSet<string> { "mapa_tv", "preparacao" });
+    }
+
+    public static void Quadros(int n, float dt = 1f / 60f)
+    {
+        for (int i = 0; i < n; i++) Motor.Quadro(dt);
+    }
+
+    /// <summary>Roda quadros até a condição valer (o trabalho em segundo plano tem até 10 s).</summary>
+    public static void Ate(Func<bool> condicao)
+    {
+        for (var fim = DateTime.Now.AddSeconds(10); !condicao(); Thread.Sleep(5))
+        {
+            Assert.True(DateTime.Now < fim, "a condição não chegou a valer");
+            Motor.Quadro();
+        }
+    }
+
+    public static bool NoLog(string trecho) => ManualLogSource.Registro.Any(l => l.Contains(trecho));
+
+    public static void Clicar(GameObject alvo) => UICamera.Clicar(alvo);
+
+    public static Transform Achar(string nome) =>
+        Resources.FindObjectsOfTypeAll<Transform>().FirstOrDefault(t => t.name == nome && t.gameObject.activeInHierarchy);
+
+    public static string Texto(Transform t) => t.GetComponentsInChildren<UILabel>(true).Select(l => l.text).FirstOrDefault(s => s.Length > 0);
+}

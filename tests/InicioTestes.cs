@@ -1,0 +1,41 @@
+using System.IO;
+using System.Linq;
+using FFG.JIME;
+using HarmonyLib;
+using JiMEFerramentas;
+using UnityEngine;
+using Xunit;
+
+public class InicioTestes
+{
+    [Fact]
+    public void SemLicencaSoOsTextosEAAtualizacao()
+    {
+        var plugin = Cena.Carregar();
+        Assert.True(Cena.NoLog("JiME Ferramentas desligado pela licenca (licenca nao reconhecida para ferramentas 1.2.0)."));
+        Assert.Equal("Ok", Localization.Get("FER_OK"));
+        Assert.Null(plugin.GetComponent<MapaTV>());
+        Assert.Null(Harmony.GetPatchInfo(AccessTools.Method(typeof(UIOptionsPage), "Show")));
+        Assert.Null(Harmony.GetPatchInfo(AccessTools.Method(typeof(Adventure), "CoroutineRunSetup")));
+        Assert.False(Cena.NoLog("carregado"));
+    }
+
+    [Fact]
+    public void ComLicencaTodosOsAjustesEAMapaTV()
+    {
+        var plugin = Cena.Carregar(licenciado: true);
+        Assert.True(Cena.NoLog("JiME Ferramentas carregado."));
+        Assert.NotNull(plugin.GetComponent<MapaTV>());
+        Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(typeof(UIOptionsPage), "Show")));
+        Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(typeof(Adventure), "CoroutineRunSetup")));
+        Assert.Equal("Ok", Localization.Get("FER_OK"));
+    }
+
+    [Fact]
+    public void UmaFalhaNoInicioFicaNoLogENadaEAplicado()
+    {
+        Cena.Carregar(local: null);
+        Assert.True(Cena.NoLog("Falha ao iniciar"));
+        Assert.Equal("FER_OK", Localization.Get("FER_OK"));
+    }
+}
