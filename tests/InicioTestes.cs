@@ -8,6 +8,9 @@ using Xunit;
 
 public class InicioTestes
 {
+    static bool Ajustado(System.Type tipo, string metodo) =>
+        Harmony.GetPatchInfo(AccessTools.Method(tipo, metodo))?.Owners.Contains("exemplo.jime.ferramentas") == true;
+
     [Fact]
     public void SemLicencaSoOsTextosEAAtualizacao()
     {
@@ -15,8 +18,8 @@ public class InicioTestes
         Assert.True(Cena.NoLog("JiME Ferramentas desligado pela licenca (licenca nao reconhecida para ferramentas 1.2.0)."));
         Assert.Equal("Ok", Localization.Get("FER_OK"));
         Assert.Null(plugin.GetComponent<MapaTV>());
-        Assert.Null(Harmony.GetPatchInfo(AccessTools.Method(typeof(UIOptionsPage), "Show")));
-        Assert.Null(Harmony.GetPatchInfo(AccessTools.Method(typeof(Adventure), "CoroutineRunSetup")));
+        Assert.False(Ajustado(typeof(UIOptionsPage), "Show"));
+        Assert.False(Ajustado(typeof(Adventure), "CoroutineRunSetup"));
         Assert.False(Cena.NoLog("carregado"));
     }
 
@@ -26,8 +29,8 @@ public class InicioTestes
         var plugin = Cena.Carregar(licenciado: true);
         Assert.True(Cena.NoLog("JiME Ferramentas carregado."));
         Assert.NotNull(plugin.GetComponent<MapaTV>());
-        Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(typeof(UIOptionsPage), "Show")));
-        Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(typeof(Adventure), "CoroutineRunSetup")));
+        Assert.True(Ajustado(typeof(UIOptionsPage), "Show"));
+        Assert.True(Ajustado(typeof(Adventure), "CoroutineRunSetup"));
         Assert.Equal("Ok", Localization.Get("FER_OK"));
     }
 
