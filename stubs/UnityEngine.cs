@@ -95,8 +95,8 @@ namespace UnityEngine
                     var nova = (IList)Activator.CreateInstance(v.GetType());
                     foreach (var item in lista) nova.Add(CopiarValor(item, mapa));
                     return nova;
-                case object _ when v.GetType().Assembly == typeof(Object).Assembly && v.GetType().IsClass && v.GetType().IsSerializable:
-                    var copia = Activator.CreateInstance(v.GetType(), true);
+                case object _ when v.GetType().Assembly == typeof(Object).Assembly && v.GetType().IsClass && v.GetType().IsSerializable && !(v is Delegate):
+                    var copia = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(v.GetType());
                     foreach (var f in v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                         f.SetValue(copia, CopiarValor(f.GetValue(v), mapa));
                     return copia;
