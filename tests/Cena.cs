@@ -74,5 +74,34 @@ static class Cena
     public static Transform Achar(string nome) =>
         Resources.FindObjectsOfTypeAll<Transform>().FirstOrDefault(t => t.name == nome && t.gameObject.activeInHierarchy);
 
+    /// <summary>Uma peça do mapa em (x, z), com um hexágono no meio e o modelo 4×4; a primeira é a peça inicial.</summary>
+    public static Tile Peca(Map mapa, string id, float x, float z, params Space[] espacos)
+    {
+        if (mapa.Sections.Count == 0) mapa.Sections.Add(new MapSection());
+        var go = new GameObject("Tile " + id);
+        go.transform.localPosition = new Vector3(x, 0, z);
+        var peca = go.AddComponent<Tile>();
+        peca.Model = new TileModel { Id = id + " / Cerco / Adventures", Image = new TileImage { Asset = new Texture2D(8, 8) } };
+        peca.Spaces.AddRange(espacos);
+        var hex = new GameObject("Hex");
+        hex.transform.SetParent(go.transform, false);
+        peca.Hexes = new[] { hex.AddComponent<Hex>() };
+        var modelo = new GameObject("Modelo");
+        modelo.transform.SetParent(go.transform, false);
+        modelo.AddComponent<Renderer>().bounds = new Bounds(go.transform.position, new Vector3(4, 0.2f, 4));
+        mapa.Sections[0].Tiles.Add(peca);
+        if (mapa.StartTile == null) mapa.StartTile = peca;
+        return peca;
+    }
+
+    /// <summary>A partida começa no mapa, com a câmera do jogo no alto, olhando a peça inicial.</summary>
+    public static void Partida(Map mapa)
+    {
+        GameController.Instance.GameMap = mapa;
+        LevelLoader.CurrentScene = Scene.GameMap;
+        var camera = Achar("Main Camera");
+        camera.SetPositionAndRotation(new Vector3(0, 30, -20), Quaternion.LookRotation(new Vector3(0, -30, 20), Vector3.up));
+    }
+
     public static string Texto(Transform t) => t.GetComponentsInChildren<UILabel>(true).Select(l => l.text).FirstOrDefault(s => s.Length > 0);
 }
