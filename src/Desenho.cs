@@ -117,12 +117,10 @@ namespace JiMEFerramentas
         public static Texture Seta(int w, int h)
         {
             Color claro = Hex("#E2C98F"), escuro = Hex("#C9A86A"), borda = Hex("#9a7b4b");
-            float ponta = h / 2f;   // o comprimento da ponta
             return Pintar("Seta", w, h, (x, y) =>
             {
-                float corpo = Caixa(x, y, w - ponta + 2f, h, h / 4f);
-                float bico = Mathf.Max((Mathf.Abs(y - h / 2f) + x - w) * 0.7071f, w - ponta - x);
-                float d = Mathf.Min(corpo, bico);
+                // a caixa de cantos redondos à esquerda, cortada em ponta à direita (45°)
+                float d = Mathf.Max(Caixa(x, y, 2f * w, h, h / 4f), (Mathf.Abs(y - h / 2f) + x - w) * 0.7071f);
                 var c = Color.Lerp(Color.Lerp(escuro, claro, y / h), borda, Mathf.Clamp01(d + 2.5f));
                 return ComAlfa(c, Cobre(d));
             });
