@@ -38,5 +38,4 @@ public class DesenhoTestes
         Assert.Equal(0f, Pixel(disco, 2, 2).a);
         Assert.Null(Desenho.Circulo(null, 92));
     }
-
 }
