@@ -22,11 +22,7 @@ public class SingletonBehaviour<T> : MonoBehaviour where T : MonoBehaviour
 
 namespace FFG.Common
 {
-    public class AudioController : SingletonBehaviour<AudioController>
-    {
-        /// <summary>Quantos sons de clique tocaram.</summary>
-        public int SonsTocados;
-    }
+    public class AudioController : SingletonBehaviour<AudioController> { }
 
     /// <summary>As chaves dos textos dos botões do diálogo; sem elas, um botão "Ok".</summary>
     public struct PopupOptions
@@ -39,7 +35,8 @@ namespace FFG.JIME
 {
     public static class JIME_AudioExtension
     {
-        public static void PlayCheckBoxSound(this AudioController audio) => audio.SonsTocados++;
+        /// <summary>O substituto não toca som.</summary>
+        public static void PlayCheckBoxSound(this AudioController audio) { }
     }
 
     public enum Scene { MainMenu, GameMap }

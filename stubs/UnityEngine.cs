@@ -344,7 +344,7 @@ namespace UnityEngine
         /// <summary>Um quadro de <paramref name="dt"/> segundos.</summary>
         public static void Quadro(float dt = 1f / 60f)
         {
-            Time.deltaTime = Time.unscaledDeltaTime = dt;
+            Time.unscaledDeltaTime = dt;
             Time.time += dt; Time.unscaledTime += dt; Time.frameCount++;
             var ativos = Object.Vivos.OfType<MonoBehaviour>().ToList();
             foreach (var mb in ativos)
@@ -381,13 +381,12 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None, Plus, Minus, Equals, KeypadPlus, KeypadMinus }
+    public enum KeyCode { Plus, Minus, Equals, KeypadPlus, KeypadMinus }
 
     public static class Input
     {

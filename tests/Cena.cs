@@ -102,6 +102,4 @@ static class Cena
         var camera = Achar("Main Camera");
         camera.SetPositionAndRotation(new Vector3(0, 30, -20), Quaternion.LookRotation(new Vector3(0, -30, 20), Vector3.up));
     }
-
-    public static string Texto(Transform t) => t.GetComponentsInChildren<UILabel>(true).Select(l => l.text).FirstOrDefault(s => s.Length > 0);
 }
