@@ -1,14 +1,13 @@
 /*
  * Substituto local do serviço de nuvem do plug-in, em http://127.0.0.1:<porta>/. O lado das
  * licenças recusa sempre, com o motivo. O lado da publicação serve de verdade a build posta na
- * pasta dada: a versão da DLL que está lá e o próprio arquivo.
+ * pasta dada: a versão da JiMEFerramentas.dll que está lá e o próprio arquivo.
  *   GET licenca?produto=&versao=&chave=&licenca=   -> "recusada\n<motivo>"
  *   GET publicacao/<produto>/versao                -> a versão publicada (404 sem build)
  *   GET publicacao/<produto>/arquivo               -> os bytes da DLL publicada
  */
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -60,8 +59,8 @@ public sealed class NuvemLocal : IDisposable
             Escrever(ctx, Encoding.UTF8.GetBytes("recusada\n" + motivo));
             return;
         }
-        var dll = partes.Length == 3 && partes[0] == "publicacao" && Directory.Exists(pasta) ? Directory.GetFiles(pasta, "*.dll").FirstOrDefault() : null;
-        if (dll == null) { ctx.Response.StatusCode = 404; Escrever(ctx, new byte[0]); return; }
+        var dll = Path.Combine(pasta, "JiMEFerramentas.dll");
+        if (partes.Length != 3 || partes[0] != "publicacao" || !File.Exists(dll)) { ctx.Response.StatusCode = 404; Escrever(ctx, new byte[0]); return; }
         if (partes[2] == "versao") Escrever(ctx, Encoding.UTF8.GetBytes(AssemblyName.GetAssemblyName(dll).Version.ToString()));
         else Escrever(ctx, File.ReadAllBytes(dll));
     }

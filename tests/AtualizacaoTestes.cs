@@ -19,6 +19,8 @@ public class AtualizacaoTestes
         var dll = new PersistedAssemblyBuilder(new AssemblyName("JiMEFerramentas") { Version = new Version(versao) }, typeof(object).Assembly);
         dll.DefineDynamicModule("JiMEFerramentas");
         dll.Save(Path.Combine(pasta, "JiMEFerramentas.dll"));
+        // Como na build de verdade, a pasta traz também outras DLLs
+        File.Copy(typeof(Harmony).Assembly.Location, Path.Combine(pasta, "0Harmony.dll"));
         return pasta;
     }
 
