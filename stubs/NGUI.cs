@@ -38,13 +38,13 @@ public class UITexture : UIWidget
 
 public static class NGUIText
 {
-    public enum Alignment { Automatic, Left, Center, Right, Justified }
+    public enum Alignment { Left, Center, Right }
 }
 
 public class UILabel : UIWidget
 {
-    public enum Effect { None, Shadow, Outline, Outline8 }
-    public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+    public enum Effect { None, Shadow, Outline8 }
+    public enum Overflow { ShrinkContent, ResizeHeight }
     public string text = "";
     public Font trueTypeFont;
     public UnityEngine.Object ambigiousFont { get => trueTypeFont; set => trueTypeFont = value as Font; }
@@ -60,7 +60,7 @@ public class UILabel : UIWidget
 
 public class UIDrawCall
 {
-    public enum Clipping { None, TextureMask, SoftClip, ConstrainButDontClip }
+    public enum Clipping { None, SoftClip }
 }
 
 public class UIPanel : UIRect
@@ -156,7 +156,7 @@ public class UIGrid : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
-    public enum FillDirection { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+    public enum FillDirection { TopToBottom }
     public UIWidget backgroundWidget, foregroundWidget;
     public FillDirection fillDirection;
 }
@@ -166,9 +166,9 @@ public class UIScrollBar : UISlider { }
 
 public class UIScrollView : MonoBehaviour
 {
-    public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
-    public enum DragEffect { None, Momentum, MomentumAndSpring }
-    public enum ShowCondition { Always, OnlyIfNeeded, WhenDragging }
+    public enum Movement { Vertical }
+    public enum DragEffect { MomentumAndSpring }
+    public enum ShowCondition { OnlyIfNeeded }
     public Movement movement;
     public DragEffect dragEffect;
     public ShowCondition showScrollBars;

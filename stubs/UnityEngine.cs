@@ -428,7 +428,7 @@ namespace UnityEngine
         public void Activate() => active = true;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { SolidColor = 2 }
     public enum FontStyle { Normal, Bold, Italic }
 
     public class Camera : Behaviour
