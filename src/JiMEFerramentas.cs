@@ -342,7 +342,7 @@ namespace JiMEFerramentas
                     if (tile == null || !tile.IsVisible) continue;
                     foreach (var r in tile.GetComponentsInChildren<Renderer>())
                     {
-                        if (r.enabled == false) continue;
+                        if (!r.enabled) continue;
                         if (!tem) { tudo = r.bounds; tem = true; }
                         else tudo.Encapsulate(r.bounds);
                     }
@@ -483,7 +483,7 @@ namespace JiMEFerramentas
                 () => Mover(-1, 0), tam: 50, v: ref v);
             Bot(new Vector2(58f, 0f), "direita", new[] { new[] { new Vector2(9, 6), new Vector2(15, 12), new Vector2(9, 18) } },
                 () => Mover(1, 0), tam: 50, v: ref v);
-            var alvoRet = new System.Collections.Generic.List<Vector2>();
+            var alvoRet = new List<Vector2>();
             // Twenty-five points close a circle of radius 5, and the four short strokes make the
             // crosshair of the centre button.
             for (int i = 0; i <= 24; i++) { float a = i / 24f * Mathf.PI * 2f; alvoRet.Add(new Vector2(12 + 5 * Mathf.Cos(a), 12 + 5 * Mathf.Sin(a))); }
@@ -517,7 +517,7 @@ namespace JiMEFerramentas
                                            Desenho.Hex("#9a7b4b", 1f), 2f, false), tam, tam, pos, new Color(0.9f, 0.9f, 0.9f, 1f), ref v);
             Img(Desenho.Tracos(nome, 48, Desenho.Hex("#E2C98F", 1f), 2.6f, linhas), 24f, 24f, pos, Color.white, ref v);
             NGUITools.AddWidgetCollider(fundo.gameObject);
-            var cor = (UIButtonColor)fundo.gameObject.AddComponent<UIButton>();
+            var cor = fundo.gameObject.AddComponent<UIButton>();
             cor.tweenTarget = fundo.gameObject;
             cor.defaultColor = fundo.color;
             cor.hover = Color.white;
@@ -525,7 +525,7 @@ namespace JiMEFerramentas
             UIEventListener.Get(fundo.gameObject).onClick = _ =>
             {
                 // A failed sound is ignored so that the click action still runs.
-                try { FFG.JIME.JIME_AudioExtension.PlayCheckBoxSound(SingletonBehaviour<FFG.Common.AudioController>.Instance); } catch { }
+                try { JIME_AudioExtension.PlayCheckBoxSound(SingletonBehaviour<AudioController>.Instance); } catch { }
                 clique();
             };
         }

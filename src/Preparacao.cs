@@ -122,8 +122,7 @@ namespace JiMEFerramentas
                             // None and door tokens are left out; any other type adds one to its
                             // entry, so two search spaces give Fichas[SearchToken] = 2.
                             if (tipo == Token3DManager.TokenTypes.None || tipo == Token3DManager.TokenTypes.DoorToken) continue;
-                            int sobe;
-                            d.Fichas[tipo] = d.Fichas.TryGetValue(tipo, out sobe) ? sobe + 1 : 1;
+                            d.Fichas[tipo] = d.Fichas.TryGetValue(tipo, out var sobe) ? sobe + 1 : 1;
                         }
                     }
                 }
@@ -192,7 +191,6 @@ namespace JiMEFerramentas
                 catch (Exception ex)
                 {
                     Plugin.Log.LogWarning("[preparacao] tela nao montada, usando a caixa de mensagem: " + ex);
-                    tela = null;
                 }
                 if (tela != null)
                 {

@@ -160,7 +160,7 @@ namespace JiMEFerramentas
 
         // O layout das opções é ajustado em vários frames: refaz a rolagem depois que
         // ele assentou, para a beirada de baixo bater
-        static System.Collections.IEnumerator AjustarDepois(UIGrid grade, UIScrollView vista)
+        static IEnumerator AjustarDepois(UIGrid grade, UIScrollView vista)
         {
             yield return null;
             yield return null;
@@ -199,7 +199,7 @@ namespace JiMEFerramentas
                 Transform deTela = barra.transform.parent;  // a janela inteira (eixo da tela)
                 // NGUI world corners run bottom-left, top-left, top-right, bottom-right, so 2 and
                 // 3 are the top and bottom of the clip's right edge.
-                Vector3[] canto = ((UIRect)vista.panel).worldCorners;
+                Vector3[] canto = vista.panel.worldCorners;
                 Vector3 cima = deTela.InverseTransformPoint(canto[2]);
                 Vector3 baixo = deTela.InverseTransformPoint(canto[3]);
                 // e.g. a right edge from y 200 to y -206 gives height 406 - 12 = 394, centre y -3,

@@ -48,7 +48,7 @@ namespace JiMEFerramentas
 
         // Garante a linha "nome" logo depois de "depoisDe" (ou no fim) e atualiza
         // os itens e o valor exibido
-        public static void Criar(FFG.JIME.UIOptionsPage pagina, UIGrid grade, string nome,
+        public static void Criar(UIOptionsPage pagina, UIGrid grade, string nome,
             string titulo, Func<List<string>> itens, Func<int> atual, Action<int> mudou,
             string depoisDe, bool soSetas = false)
         {
@@ -62,7 +62,7 @@ namespace JiMEFerramentas
 
             int id = grade.GetInstanceID();
             Transform linha = grade.transform.Find(nome);
-            Seletor s; seletores.TryGetValue(id + nome, out s);
+            seletores.TryGetValue(id + nome, out Seletor s);
             // Rebuilds when the row is missing, has no entry, or its popup or click target was
             // destroyed; a row without a valid entry is destroyed first.
             if (linha == null || s == null || (s.SoSetas ? s.Alvo == null : s.Popup == null))

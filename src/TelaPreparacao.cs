@@ -309,7 +309,7 @@ namespace JiMEFerramentas
             NGUITools.AddWidgetCollider(w.gameObject);
             // The hover and pressed colours are set through the UIButtonColor base. Pressed is the
             // base colour at 80% with full alpha.
-            var b = (UIButtonColor)w.gameObject.AddComponent<UIButton>();
+            var b = w.gameObject.AddComponent<UIButton>();
             b.tweenTarget = w.gameObject;
             b.defaultColor = w.color; b.hover = destaque; b.pressed = new Color(w.color.r * 0.8f, w.color.g * 0.8f, w.color.b * 0.8f, 1);
             UIEventListener.Get(w.gameObject).onClick = _ =>
