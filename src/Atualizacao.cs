@@ -57,9 +57,9 @@ namespace JiMEFerramentas
         // "1.3" e "1.3.0.0" são a mesma versão
         private static Version Normal(Version v) => new Version(v.Major, v.Minor, Math.Max(0, v.Build), Math.Max(0, v.Revision));
 
-        private static byte[] Baixar(string o)
+        private static byte[] Baixar(string recurso)
         {
-            var pedido = WebRequest.Create(Nuvem.Url + "publicacao/ferramentas/" + o + "?chave=" + Uri.EscapeDataString(Nuvem.Chave));
+            var pedido = WebRequest.Create(Nuvem.Url + "publicacao/ferramentas/" + recurso + "?chave=" + Uri.EscapeDataString(Nuvem.Chave));
             pedido.Timeout = 30000;
             using (var resposta = pedido.GetResponse())
             using (var dados = new MemoryStream())

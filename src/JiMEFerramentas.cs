@@ -417,19 +417,19 @@ namespace JiMEFerramentas
 
         private void CriarBotoes()
         {
-            var gc = SingletonBehaviour<UI_Game>.Instance;
+            var ui = SingletonBehaviour<UI_Game>.Instance;
             // Uses the UIRoot that holds the game's message dialog, falling back to the first
             // root; without one the exception is caught by Botoes.
-            var antes = NGUITools.FindInParents<UIRoot>(gc.MessageDialog.gameObject) ?? (UIRoot.list.Count > 0 ? UIRoot.list[0] : null);
-            if (antes == null) throw new Exception("sem UIRoot");
-            botoes = new GameObject("FerZoomTV") { layer = antes.gameObject.layer };
-            botoes.transform.SetParent(antes.transform, false);
+            var raizUI = NGUITools.FindInParents<UIRoot>(ui.MessageDialog.gameObject) ?? (UIRoot.list.Count > 0 ? UIRoot.list[0] : null);
+            if (raizUI == null) throw new Exception("sem UIRoot");
+            botoes = new GameObject("FerZoomTV") { layer = raizUI.gameObject.layer };
+            botoes.transform.SetParent(raizUI.transform, false);
             var raiz = botoes.AddComponent<UIPanel>();
             // One above the highest existing panel depth, so the buttons draw over the game's own
             // UI.
             raiz.depth = UIPanel.list.Count > 0 ? UIPanel.list.Max(p => p.depth) + 1 : 100;
             // escala pelo tamanho ativo do UIRoot, na largura que ele ocupa na tela
-            float altura = antes.activeHeight;
+            float altura = raizUI.activeHeight;
             // The root's virtual width follows the screen aspect: activeHeight 1080 on a 2560x1440
             // screen gives 1920 wide and k = 1.
             float largura = altura * Screen.width / Mathf.Max(1f, Screen.height);
@@ -455,7 +455,7 @@ namespace JiMEFerramentas
             rotuloGo.transform.SetParent(alvo.transform, false);
             rotuloZoom = rotuloGo.AddComponent<UILabel>();
             if (agaramond != null) rotuloZoom.trueTypeFont = agaramond;
-            else rotuloZoom.ambigiousFont = gc.MessageDialog.GetComponentInChildren<UILabel>(true).ambigiousFont;
+            else rotuloZoom.ambigiousFont = ui.MessageDialog.GetComponentInChildren<UILabel>(true).ambigiousFont;
             rotuloZoom.fontSize = 24;
             rotuloZoom.fontStyle = FontStyle.Bold;
             rotuloZoom.color = Desenho.Hex("#EFE4C8", 1f);

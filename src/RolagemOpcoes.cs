@@ -76,10 +76,10 @@ namespace JiMEFerramentas
 
             // Only an active "Opcao" row counts, so extra rows that are present but hidden do not
             // cause wrapping.
-            bool algumaFez = false;
+            bool algumaVisivel = false;
             foreach (Transform filho in grade.transform)
             {
-                if (filho.name.StartsWith("Opcao") && filho.gameObject.activeSelf) { algumaFez = true; break; }
+                if (filho.name.StartsWith("Opcao") && filho.gameObject.activeSelf) { algumaVisivel = true; break; }
             }
 
             // Já envelopada?
@@ -91,7 +91,7 @@ namespace JiMEFerramentas
             else
             {
                 // Nenhuma opção nossa visível: não mexe na janela
-                if (!algumaFez) return;
+                if (!algumaVisivel) return;
                 vista = Criar(grade, janela, area);
             }
             if (vista == null) return;

@@ -132,10 +132,10 @@ namespace JiMEFerramentas
                         et.onClick.Add(new EventDelegate(() => Passo(sn, dir)));
                     }
 
-                    Transform a = depoisDe != null ? grade.transform.Find(depoisDe) : null;
+                    Transform ancora = depoisDe != null ? grade.transform.Find(depoisDe) : null;
                     // Placed right after depoisDe when that row exists, otherwise at the end of
                     // the grid.
-                    if (a != null) linha.SetSiblingIndex(a.GetSiblingIndex() + 1);
+                    if (ancora != null) linha.SetSiblingIndex(ancora.GetSiblingIndex() + 1);
                     else linha.SetAsLastSibling();
                     seletores[id + nome] = s = sn;
                     Plugin.Log.LogInfo("[opcoes] linha " + nome + " criada (so setas)");

@@ -211,7 +211,7 @@ namespace JiMEFerramentas
             Texto(tela, somaFichas + " no total", 21, Apagado, new Vector2(xDados + larguraDados / 2, topo - 16), larguraDados, NGUIText.Alignment.Right);
 
             // as fichas por tipo (as do mapa, primeiro; a escuridão, no fim), em cartões
-            var lista = Preparacao.TiposFicha.Where(t => d.Fichas.ContainsKey(t.tipo)).Select(t => (nome: t.nome, atlas: t.arquivo, qtd: d.Fichas[t.tipo])).ToList();
+            var lista = Preparacao.TiposFicha.Where(t => d.Fichas.ContainsKey(t.tipo)).Select(t => (nome: t.nome, arquivo: t.arquivo, qtd: d.Fichas[t.tipo])).ToList();
             // The darkness card appears only for a positive count, and always last.
             if (d.Escuridao > 0) lista.Add(("Escuridão", "Darkness-Token", d.Escuridao));
             // Dois cartões por linha.
@@ -219,14 +219,14 @@ namespace JiMEFerramentas
             const int altCard = 68;
             for (int i = 0; i < lista.Count; i++)
             {
-                var (nome, atlas, qtd) = lista[i];
+                var (nome, arquivo, qtd) = lista[i];
                 // i % 2 picks the column and i / 2 the row. Rows step down 78 units from the
                 // column top.
                 var c = new Vector2(xDados + largCard / 2f + (i % 2) * (largCard + 10), topo - 46 - altCard / 2f - (i / 2) * (altCard + 10));
                 Img(tela, Desenho.Cartao(largCard, altCard, 10f, FundoCartao, BordaCartao, 1f, false), largCard, altCard, c);
-                var tex = Desenho.Circulo(TexturaDoJogo(atlas), 92);
+                var tex = Desenho.Circulo(TexturaDoJogo(arquivo), 92);
                 // The icon and its shadow are drawn only when a texture results, so an unfound
-                // atlas texture leaves just the name and count.
+                // texture leaves just the name and count.
                 if (tex != null) { Img(tela, Desenho.Sombra(60, 60, 26, 8), 60, 60, c + new Vector2(-largCard / 2f + 14 + 23, -3), new Color(1, 1, 1, 0.8f)); Img(tela, tex, 46, 46, c + new Vector2(-largCard / 2f + 14 + 23, 0)); }
                 // The name fills the space between the icon's slot (72 units from the left) and
                 // the count (about 58 from the right).
@@ -258,7 +258,7 @@ namespace JiMEFerramentas
             Texto(tela, "Começar", 36, TextoBotao, posBotao + new Vector2(-18, 2), largBotao - 80, NGUIText.Alignment.Center, false, false, 0, true);
             // The arrow image itself becomes the button. A click only calls fechou; nothing in
             // this class removes the screen.
-            Clicavel(seta, fechou, new Color(1f, 1f, 1f, 1f));
+            Clicavel(seta, fechou, Color.white);
 
             Plugin.Log.LogInfo($"[preparacao] tela montada ({quantas} pecas, {colunas} por linha, {paginas} pagina(s), {lista.Count} tipos de ficha, fonte {(garamond != null ? garamond.name : "do jogo")})");
             return raizObj;
