@@ -130,16 +130,14 @@ namespace JiMEFerramentas
             // The tokens get the rest: xDados ≈ -716 + 925.3 + 44 = 253.3, so the width is 716 -
             // 253.3 ≈ 462.7.
             float larguraDados = L / 2 - margem - xDados;
-            int colunas;
-            int linhas;
 
             // Colunas e linhas conforme o número de peças; o que não cabe vai para outras páginas.
             int quantas = d.Pecas.Count;
             // Four columns up to 8 tiles, five up to 15, and above that a third of the count
             // (capped at 24), rounded up and clamped to 6–8. For example, 20 tiles give ceil(20/3)
             // = 7 columns and 3 rows, so 21 fit on one page.
-            colunas = quantas <= 8 ? 4 : quantas <= 15 ? 5 : Mathf.Clamp(Mathf.CeilToInt(Mathf.Min(quantas, 24) / 3f), 6, 8);
-            linhas = quantas <= 4 ? 1 : quantas <= 8 ? 2 : 3;
+            int colunas = quantas <= 8 ? 4 : quantas <= 15 ? 5 : Mathf.Clamp(Mathf.CeilToInt(Mathf.Min(quantas, 24) / 3f), 6, 8);
+            int linhas = quantas <= 4 ? 1 : quantas <= 8 ? 2 : 3;
             int porPagina = colunas * linhas;
             // For example, 30 tiles give 8 columns × 3 rows = 24 per page, so 2 pages. With no
             // tiles, pages is 0, no page buttons appear and the grid stays empty.
