@@ -143,14 +143,14 @@ public static class UICamera
 
 public class UIGrid : MonoBehaviour
 {
-    public float cellHeight = 60f;
+    const float AlturaLinha = 60f;
 
     /// <summary>Os filhos ativos numa coluna, na ordem dos irmãos.</summary>
     public void Reposition()
     {
         int i = 0;
         foreach (Transform filho in transform)
-            if (filho.gameObject.activeSelf) filho.localPosition = new Vector3(0, -cellHeight * i++, 0);
+            if (filho.gameObject.activeSelf) filho.localPosition = new Vector3(0, -AlturaLinha * i++, 0);
     }
 }
 
@@ -199,11 +199,11 @@ public class UIPopupList : MonoBehaviour
     public List<object> itemData = new List<object>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
     public bool isLocalized;
-    GameObject eventReceiver;
-    string functionName = "OnSelectionChange";
+    /// <summary>O objeto que o popup avisaria sem onChange; o jogo substituto não o usa.</summary>
+    public GameObject eventReceiver;
     string selecionado;
 
-    /// <summary>Mudar a escolha avisa onChange na hora (ou o eventReceiver, sem onChange).</summary>
+    /// <summary>Mudar a escolha avisa onChange na hora.</summary>
     public string value
     {
         get => selecionado;
@@ -211,8 +211,7 @@ public class UIPopupList : MonoBehaviour
         {
             if (selecionado == value) return;
             selecionado = value;
-            if (onChange.Count > 0) EventDelegate.Execute(onChange);
-            else if (eventReceiver != null) eventReceiver.SendMessage(functionName);
+            EventDelegate.Execute(onChange);
         }
     }
 }
